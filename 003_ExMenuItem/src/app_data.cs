@@ -1,0 +1,12 @@
+using System.Windows.Forms;
+using System.IO;
+
+namespace ExMenuItem
+{
+  internal  class app_data
+    {
+        public static  FileInfo c;
+        public static FileInfo path;
+        public static string filename = "";
+    }
+}

@@ -644,24 +644,24 @@ namespace DesktopClean
 					if (listViewFiles.Items[index].Selected)
 					{
 						Console.WriteLine(listViewFiles.Items[index].ToString());
-						// Paths are rebuilt as desktopPath + "\\" + item text, so they must match
+						// Paths are rebuilt as desktopPath + Path.DirectorySeparatorChar + item text, so they must match
 						// the FullName strings stored in _keeps and _fixes exactly, including case
 						// and separators.
-						if (_keeps.Contains(desktopPath.Text + "\\" + listViewFiles.Items[index].Text))
+						if (_keeps.Contains(desktopPath.Text + Path.DirectorySeparatorChar + listViewFiles.Items[index].Text))
 						{
-							_keeps.Remove(desktopPath.Text + "\\" + listViewFiles.Items[index].Text);
+							_keeps.Remove(desktopPath.Text + Path.DirectorySeparatorChar + listViewFiles.Items[index].Text);
 						}
 						// A checked (pinned) item can only be selected while pinned items are
 						// shown. Sweeping it unpins it, and that counts toward the "unhidden"
 						// total.
-						if (!checkBoxHide.Checked && _fixes.Contains(desktopPath.Text + "\\" + listViewFiles.Items[index].Text))
+						if (!checkBoxHide.Checked && _fixes.Contains(desktopPath.Text + Path.DirectorySeparatorChar + listViewFiles.Items[index].Text))
 						{
-							_fixes.Remove(desktopPath.Text + "\\" + listViewFiles.Items[index].Text);
+							_fixes.Remove(desktopPath.Text + Path.DirectorySeparatorChar + listViewFiles.Items[index].Text);
 							num3++;
 						}
 						try
 						{
-							if (MoveFileOrDirectory(desktopPath.Text + "\\" + listViewFiles.Items[index].Text, destinationPath.Text + "\\" + listViewFiles.Items[index].Text) == 1)
+							if (MoveFileOrDirectory(desktopPath.Text + Path.DirectorySeparatorChar + listViewFiles.Items[index].Text, destinationPath.Text + "\\" + listViewFiles.Items[index].Text) == 1)
 							{
 								// Only the bare item name is recorded. Undo rebuilds both paths
 								// from the current destinationPath and desktopPath, so either path
@@ -679,24 +679,24 @@ namespace DesktopClean
 					}
 					// While pinned items are hidden, every visible unselected item becomes a keep.
 					// This is what stops it from being preselected on the next refresh.
-					if (checkBoxHide.Checked && !_keeps.Contains(desktopPath.Text + "\\" + listViewFiles.Items[index].Text))
+					if (checkBoxHide.Checked && !_keeps.Contains(desktopPath.Text + Path.DirectorySeparatorChar + listViewFiles.Items[index].Text))
 					{
-						_keeps.Add(desktopPath.Text + "\\" + listViewFiles.Items[index].Text);
+						_keeps.Add(desktopPath.Text + Path.DirectorySeparatorChar + listViewFiles.Items[index].Text);
 					}
 					if (!checkBoxHide.Checked)
 					{
-						if (!listViewFiles.Items[index].Checked && !_keeps.Contains(desktopPath.Text + "\\" + listViewFiles.Items[index].Text))
+						if (!listViewFiles.Items[index].Checked && !_keeps.Contains(desktopPath.Text + Path.DirectorySeparatorChar + listViewFiles.Items[index].Text))
 						{
-							_keeps.Add(desktopPath.Text + "\\" + listViewFiles.Items[index].Text);
+							_keeps.Add(desktopPath.Text + Path.DirectorySeparatorChar + listViewFiles.Items[index].Text);
 						}
-						if (listViewFiles.Items[index].Checked && !_fixes.Contains(desktopPath.Text + "\\" + listViewFiles.Items[index].Text))
+						if (listViewFiles.Items[index].Checked && !_fixes.Contains(desktopPath.Text + Path.DirectorySeparatorChar + listViewFiles.Items[index].Text))
 						{
-							_fixes.Add(desktopPath.Text + "\\" + listViewFiles.Items[index].Text);
+							_fixes.Add(desktopPath.Text + Path.DirectorySeparatorChar + listViewFiles.Items[index].Text);
 							num2++;
 						}
-						if (!listViewFiles.Items[index].Checked && _fixes.Contains(desktopPath.Text + "\\" + listViewFiles.Items[index].Text))
+						if (!listViewFiles.Items[index].Checked && _fixes.Contains(desktopPath.Text + Path.DirectorySeparatorChar + listViewFiles.Items[index].Text))
 						{
-							_fixes.Remove(desktopPath.Text + "\\" + listViewFiles.Items[index].Text);
+							_fixes.Remove(desktopPath.Text + Path.DirectorySeparatorChar + listViewFiles.Items[index].Text);
 							num3++;
 						}
 					}
@@ -818,19 +818,19 @@ namespace DesktopClean
 					{
 						continue;
 					}
-					if (listViewFiles.Items[i].Checked && !_fixes.Contains(desktopPath.Text + "\\" + listViewFiles.Items[i].Text))
+					if (listViewFiles.Items[i].Checked && !_fixes.Contains(desktopPath.Text + Path.DirectorySeparatorChar + listViewFiles.Items[i].Text))
 					{
-						_fixes.Add(desktopPath.Text + "\\" + listViewFiles.Items[i].Text);
-						if (_keeps.Contains(desktopPath.Text + "\\" + listViewFiles.Items[i].Text))
+						_fixes.Add(desktopPath.Text + Path.DirectorySeparatorChar + listViewFiles.Items[i].Text);
+						if (_keeps.Contains(desktopPath.Text + Path.DirectorySeparatorChar + listViewFiles.Items[i].Text))
 						{
-							_keeps.Remove(desktopPath.Text + "\\" + listViewFiles.Items[i].Text);
+							_keeps.Remove(desktopPath.Text + Path.DirectorySeparatorChar + listViewFiles.Items[i].Text);
 						}
 						num++;
 					}
-					if (!listViewFiles.Items[i].Checked && _fixes.Contains(desktopPath.Text + "\\" + listViewFiles.Items[i].Text))
+					if (!listViewFiles.Items[i].Checked && _fixes.Contains(desktopPath.Text + Path.DirectorySeparatorChar + listViewFiles.Items[i].Text))
 					{
-						_fixes.Remove(desktopPath.Text + "\\" + listViewFiles.Items[i].Text);
-						_keeps.Add(desktopPath.Text + "\\" + listViewFiles.Items[i].Text);
+						_fixes.Remove(desktopPath.Text + Path.DirectorySeparatorChar + listViewFiles.Items[i].Text);
+						_keeps.Add(desktopPath.Text + Path.DirectorySeparatorChar + listViewFiles.Items[i].Text);
 						num2++;
 					}
 				}

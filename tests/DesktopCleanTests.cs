@@ -146,11 +146,11 @@ namespace DesktopSuite.Tests
         [Fact]
         public void SweepMovesTheSelectionAndKeepsTheRest()
         {
-            string kept = Item("kept.txt"), left = Item("left.txt");
+            string kept = Item("kept.txt"), left = Item("left & right.txt");
             Item("gone.txt");
             WriteConfig(new[] { kept });
             Form1 form = Open();
-            Items(form)["left.txt"].Selected = false;
+            Items(form)["left & right.txt"].Selected = false;
 
             List<string> messages = Click(form, "buttonMove");
 
@@ -160,7 +160,7 @@ namespace DesktopSuite.Tests
             Assert.Equal(new[] { "gone.txt" }, Saved("lastMove"));
             Assert.Equal(new[] { kept, left }, Saved("keep").OrderBy(k => k));
             // What the user left unselected is not offered again.
-            Assert.False(Items(Open())["left.txt"].Selected);
+            Assert.False(Items(Open())["left & right.txt"].Selected);
         }
 
         [Fact]

@@ -151,7 +151,7 @@ namespace DesktopSuite.Tests
             Assert.Equal(2, File.ReadAllLines(LicenceFile("A00256FF.cfg")).Length);
             Assert.Equal(DateTime.Today.ToShortDateString(), File.ReadAllLines(LicenceFile("B012256FF.cfg"))[0]);
             Assert.True(File.Exists(LicenceFile("ZZ12256FF.cfg")));
-            Assert.Equal("Confirmation_Create", seen[0]);
+            Assert.Equal(new[] { "Confirmation_Create" }, seen);
             Assert.True(Directory.Exists(Path.Combine(CreatedFolders, "Report.lnk")));
         }
 

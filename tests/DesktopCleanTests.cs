@@ -135,6 +135,19 @@ namespace DesktopSuite.Tests
         }
 
         [Fact]
+        public void ActivationMaximizesAndShowsRestoreHideBoxAndHint()
+        {
+            WriteConfig(new string[0]);
+            Form1 form = Open();
+            form.Activate();
+
+            // The window manager (openbox with stubs/openbox.xml) maximizes the window.
+            Assert.True(Ui.Pump(() => form.WindowState == FormWindowState.Maximized && Ui.Find<Panel>(form, "panelRestore").Visible));
+            Assert.True(Ui.Find<Panel>(form, "panelLock").Visible);
+            Assert.True(Ui.Find<Label>(form, "label4").Visible);
+        }
+
+        [Fact]
         public void NothingIsPreselectedWhileNothingIsRemembered()
         {
             Item("a.txt");
@@ -173,7 +186,7 @@ namespace DesktopSuite.Tests
             Form1 form = Open();
             Click(form, "buttonMove");
             File.Delete(Path.Combine(destination, "two.txt"));
-            // Mono never reports the window maximized, which is when the restore button shows.
+            // The restore button shows in a maximized window; the window manager is not waited for here.
             Ui.Find<Panel>(form, "panelRestore").Visible = true;
 
             List<string> messages = Click(form, "buttonRestoreLastMove");

@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
+using System.Runtime.InteropServices;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Windows.Forms;
@@ -53,6 +55,26 @@ namespace DesktopSuite.Tests
 
             Assert.True(RegHelper.CheckRegTreeExistance());
             Assert.Equal("yes", Registry.LocalMachine.OpenSubKey(@"Software\Dorvivia").GetValue("Kept"));
+        }
+
+        [Fact]
+        public void AFailingRegistryOperationShowsTheErrorBoxAndAnswersFalse()
+        {
+            // A plain file where Mono's machine store keeps the vendor key's folder makes CreateSubKey fail.
+            string blocker = Path.Combine(Path.GetDirectoryName(RuntimeEnvironment.SystemConfigurationFile), "..", "registry", "LocalMachine", "software", "dorvivia");
+            File.WriteAllText(blocker, "");
+            try
+            {
+                bool created = true;
+                List<string> messages = Ui.Answering(() => created = RegHelper.CreateRegistryTree());
+
+                Assert.False(created);
+                Assert.StartsWith("An Unprecedented Error occurred while Performing Registry operations", Assert.Single(messages));
+            }
+            finally
+            {
+                File.Delete(blocker);
+            }
         }
     }
 

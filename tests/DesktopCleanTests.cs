@@ -164,6 +164,8 @@ namespace DesktopSuite.Tests
             WriteConfig(new[] { kept });
             Form1 form = Open();
             Items(form)["left & right.txt"].Selected = false;
+            // An activation while the sweep runs does not rebuild the list under it.
+            form.BeginInvoke(new Action(() => Ui.Call(form, "OnActivated", EventArgs.Empty)));
 
             List<string> messages = Click(form, "buttonMove");
 
@@ -182,17 +184,22 @@ namespace DesktopSuite.Tests
             string kept = Item("kept.txt");
             Item("one.txt");
             Item("two.txt");
+            Item("three.txt");
             WriteConfig(new[] { kept });
             Form1 form = Open();
             Click(form, "buttonMove");
             File.Delete(Path.Combine(destination, "two.txt"));
+            // A new item on the desktop under a swept name stays where it is; the rest comes back.
+            Item("three.txt");
             // The restore button shows in a maximized window; the window manager is not waited for here.
             Ui.Find<Panel>(form, "panelRestore").Visible = true;
 
             List<string> messages = Click(form, "buttonRestoreLastMove");
 
-            Assert.Equal(new[] { "1 items were moved back to Desktop!" }, messages);
+            Assert.Equal("1 items were moved back to Desktop!", messages.Last());
+            Assert.Equal(2, messages.Count);
             Assert.True(File.Exists(Path.Combine(desktop, "one.txt")));
+            Assert.True(File.Exists(Path.Combine(destination, "three.txt")));
             Assert.Empty(Saved("lastMove"));
             Assert.False(Ui.Find<Button>(form, "buttonRestoreLastMove").Enabled);
         }
@@ -345,6 +352,30 @@ namespace DesktopSuite.Tests
             Form1 form = Open();
             Ui.Find<Panel>(form, "panelRestore").Visible = true;
             Assert.Equal(new[] { "1 items were moved back to Desktop!" }, Click(form, "buttonRestoreLastMove"));
+        }
+
+        [Fact]
+        public void ItemsThatCollideInTheDestinationStayWholeOnTheDesktop()
+        {
+            // The destination already holds "same.txt" and a folder "photos" with a file "a" in it,
+            // where the desktop's "photos" has a folder "a".
+            Directory.CreateDirectory(Path.Combine(destination, "photos"));
+            File.WriteAllText(Path.Combine(destination, "photos", "a"), "");
+            File.WriteAllText(Path.Combine(destination, "same.txt"), "");
+            Directory.CreateDirectory(Path.Combine(desktop, "photos", "a"));
+            string photo = Item(Path.Combine("photos", "a", "b")), same = Item("same.txt"), kept = Item("kept.txt");
+            Item("new.txt");
+            WriteConfig(new[] { kept });
+
+            List<string> messages = RunFastSweep();
+
+            Assert.Equal(new[] { "1 items were moved!\n" }, messages.Skip(2));
+            Assert.True(File.Exists(photo));
+            Assert.True(File.Exists(same));
+            Assert.Equal(new[] { "new.txt" }, Saved("lastMove"));
+
+            Click(Open(), "buttonMove");
+            Assert.True(File.Exists(photo));
         }
 
         [Fact]

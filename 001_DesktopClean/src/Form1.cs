@@ -120,6 +120,8 @@ namespace DesktopClean
 
 		private List<string> _lastMoves = new List<string>();
 
+		private bool _sweeping;
+
 		public string[] argv = new string[1] { "" };
 
 		public Form1(string[] args)
@@ -460,6 +462,10 @@ namespace DesktopClean
 
 		private void UpdateList()
 		{
+			if (_sweeping)
+			{
+				return;
+			}
 			DirectoryInfo directoryInfo = new DirectoryInfo(desktopPath.Text);
 			FileSystemInfo[] fileSystemInfos = directoryInfo.GetFileSystemInfos();
 			listViewFiles.Items.Clear();
@@ -576,7 +582,8 @@ namespace DesktopClean
 					else
 					{
 						// Files that already exist are overwritten. Any exception stops copying
-						// the remaining entries of this folder, and it is only logged.
+						// the remaining entries of this folder; it is logged and passed on, so
+						// the caller does not delete the source.
 						File.Copy(text, Dst + Path.GetFileName(text), overwrite: true);
 					}
 				}
@@ -584,6 +591,7 @@ namespace DesktopClean
 			catch (Exception ex)
 			{
 				Console.WriteLine(ex.ToString());
+				throw;
 			}
 		}
 
@@ -604,7 +612,7 @@ namespace DesktopClean
 				try
 				{
 					// Directory.Move cannot cross volumes. The fallback copies the tree and then
-					// deletes the source recursively.
+					// deletes the source recursively, once the whole tree is copied.
 					Directory.Move(Src, Dst);
 				}
 				catch (Exception ex)
@@ -627,11 +635,12 @@ namespace DesktopClean
 			int num = 0;
 			int num2 = 0;
 			int num3 = 0;
+			_sweeping = true;
 			try
 			{
 				// Walks the list from the last item back to the first. Application.DoEvents can
-				// run other handlers in between, so the null check guards against items that are
-				// no longer there.
+				// run other handlers in between; UpdateList leaves the list alone until the loop
+				// ends.
 				int num4 = listViewFiles.Items.Count;
 				while (num4-- > 0)
 				{
@@ -674,6 +683,7 @@ namespace DesktopClean
 						catch (Exception ex)
 						{
 							Console.WriteLine(ex.ToString());
+							MessageBox.Show(ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
 						}
 						continue;
 					}
@@ -706,6 +716,7 @@ namespace DesktopClean
 			{
 				MessageBox.Show(ex2.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
 			}
+			_sweeping = false;
 			saveConfig();
 			UpdateList();
 			if (num + num3 + num2 > 0)
@@ -735,8 +746,15 @@ namespace DesktopClean
 			for (int i = 0; i < _lastMoves.Count; i++)
 			{
 				// Adds up the return values, so items that are already gone from the destination
-				// are not counted as restored.
-				num += MoveFileOrDirectory(destinationPath.Text + "\\" + _lastMoves[i], desktopPath.Text + "\\" + _lastMoves[i]);
+				// are not counted as restored. An item that cannot move back stays where it is.
+				try
+				{
+					num += MoveFileOrDirectory(destinationPath.Text + "\\" + _lastMoves[i], desktopPath.Text + "\\" + _lastMoves[i]);
+				}
+				catch (Exception ex)
+				{
+					MessageBox.Show(ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+				}
 			}
 			_lastMoves.Clear();
 			saveConfig();

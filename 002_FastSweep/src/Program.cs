@@ -29,9 +29,10 @@ namespace FastSweep
                         File.Copy(Element, Dst + Path.GetFileName(Element), true);
                 }
             }catch(Exception er){
-                // An exception stops copying the remaining entries of this folder, but the caller
-                // still deletes the source tree afterwards.
+                // An exception stops copying the remaining entries of this folder; it is passed
+                // on, so the caller does not delete the source tree.
                 Console.WriteLine(er.ToString());
+                throw;
             }
            
         }
@@ -42,8 +43,7 @@ namespace FastSweep
         {
             if (File.Exists(Src))
             {
-                // File.Move throws if Dst already exists; that exception is not caught here and
-                // ends the whole sweep in Main.
+                // File.Move throws if Dst already exists; Main reports it and goes on.
                 File.Move(Src, Dst);
             }
             else if (Directory.Exists(Src))
@@ -52,7 +52,7 @@ namespace FastSweep
                     Directory.Move(Src, Dst);
                 }catch(Exception er){
                     // Directory.Move fails across volumes, so the fallback copies the tree
-                    // recursively and then deletes the source.
+                    // recursively and then, once all of it is copied, deletes the source.
                     copyDirectory(Src, Dst);
                     Directory.Delete(Src,true);
                     Console.WriteLine(er.ToString());
@@ -121,7 +121,15 @@ namespace FastSweep
                     {
                         // Destination is joined with a backslash, so a destinationPath ending in
                         // one produces a doubled separator.
-                        int x = MoveFileOrDirectory(theSubItems[k].FullName, destination + "\\" + theSubItems[k].Name);
+                        int x = 0;
+                        try
+                        {
+                            x = MoveFileOrDirectory(theSubItems[k].FullName, destination + "\\" + theSubItems[k].Name);
+                        }
+                        catch (Exception er)
+                        {
+                            MessageBox.Show(er.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                        }
                         if (x == 1)
                         {
                             movedlist.Add(theSubItems[k].Name);

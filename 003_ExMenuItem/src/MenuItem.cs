@@ -127,9 +127,10 @@ namespace ExMenuItem
                    StringBuilder builder = new StringBuilder(256); 
                    int length = 256; 
                    // Expands 8.3 short names so that FileInfo.Name matches the long name used for
-                   // the folder. The buffer holds 256 characters.
+                   // the folder. The buffer holds 256 characters; a longer path, or a failed
+                   // call, keeps the name as given.
                    GetLongPathName(filename, builder, length);
-                   app_data.filename = builder.ToString();
+                   app_data.filename = builder.Length > 0 ? builder.ToString() : filename;
                    // Clears attributes such as read-only or hidden on the clicked file before it
                    // is wrapped in FileInfo.
                    File.SetAttributes(app_data.filename, FileAttributes.Normal);
@@ -199,7 +200,7 @@ namespace ExMenuItem
                    StringBuilder builder = new StringBuilder(256); 
                    int length = 256; 
                    GetLongPathName(filename, builder, length);
-                   app_data.filename = builder.ToString();
+                   app_data.filename = builder.Length > 0 ? builder.ToString() : filename;
                    File.SetAttributes(app_data.filename, FileAttributes.Normal);
                    app_data.c = new FileInfo(app_data.filename);
                    app_data.path = new FileInfo(Application.ExecutablePath);
@@ -340,6 +341,10 @@ namespace ExMenuItem
         regkey2 = Registry.ClassesRoot.CreateSubKey(Command);
         if(regkey2!=null)
           regkey2.SetValue("", appLocation);
+        if(regkey1!=null)
+          regkey1.Close();
+        if(regkey2!=null)
+          regkey2.Close();
 
         regkey1 = Registry.ClassesRoot.CreateSubKey(MenuName2);
         if(regkey1!=null)
@@ -427,16 +432,18 @@ namespace ExMenuItem
 		{
 			MessageBox.Show("zFolder is Already Running");
 			Application.Exit ();
+			return;
 		}
 		notifyIcon1.ShowBalloonTip(3000);
         // The startup item starts unchecked, so this call adds the Run entry and checks it on
         // every launch.
         loadAtStarupToolStripMenuItem_Click(sender, e);
-        // Checked here because the hotkey is registered on the next line; the menu toggle relies
-        // on Checked matching the registration.
+        // Checked here because the hotkey is registered on the next line, and unchecked again if
+        // that fails; the menu toggle relies on Checked matching the registration.
         shiftZOnOffToolStripMenuItem.Checked = true;
 
         RegisterGlobalHotKey(Keys.Z, MOD_SHIFT);
+        shiftZOnOffToolStripMenuItem.Checked = hotkeyID != 0;
 
 
 
@@ -714,6 +721,7 @@ namespace ExMenuItem
                 // A value under HKCU Run starts the program at logon with no arguments, which
                 // means tray mode.
                 rk.SetValue("ZFolder", Application.ExecutablePath.ToString());
+                rk.Close();
                 loadAtStarupToolStripMenuItem.Checked = true;
             }
             else
@@ -721,6 +729,7 @@ namespace ExMenuItem
                 RegistryKey rk = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true);
                 // The false argument makes a missing value no error.
                 rk.DeleteValue("ZFolder", false);
+                rk.Close();
                 loadAtStarupToolStripMenuItem.Checked = false;
             }
         }
@@ -736,7 +745,7 @@ namespace ExMenuItem
         if (!shiftZOnOffToolStripMenuItem.Checked)
         {
             RegisterGlobalHotKey( Keys.Z, MOD_SHIFT);
-            shiftZOnOffToolStripMenuItem.Checked = true;
+            shiftZOnOffToolStripMenuItem.Checked = hotkeyID != 0;
             return;
         }
         else

@@ -46,6 +46,7 @@ namespace Zlist
                 k = Registry.LocalMachine.OpenSubKey("Software\\" + RegLevel1, true);
                 if (k != null)
                 {
+                    k.Close();
                     // The vendor branch exists here, so only the product branch may need creating.
                     kind = Registry.LocalMachine.OpenSubKey("Software\\" + RegLevel1 + "\\" + RegLevel2);
                     if (kind == null)
@@ -53,16 +54,19 @@ namespace Zlist
                         // Reopens the vendor branch for writing, since the handle from the
                         // existence check was opened read-only.
                         kind = Registry.LocalMachine.OpenSubKey("SOFTWARE\\" + RegLevel1, true);
-                        kind.CreateSubKey(RegLevel2);
+                        kind.CreateSubKey(RegLevel2).Close();
                     }
+                    kind.Close();
                 }
                 else
                 {
                     // Neither branch exists, so both are created under SOFTWARE, which needs write
                     // access to the machine-wide hive.
                     k = Registry.LocalMachine.OpenSubKey("SOFTWARE", true);
-                    k = k.CreateSubKey(RegLevel1);
-                    k.CreateSubKey(RegLevel2);
+                    kind = k.CreateSubKey(RegLevel1);
+                    k.Close();
+                    kind.CreateSubKey(RegLevel2).Close();
+                    kind.Close();
                 }
                 return true;
            }
@@ -101,6 +105,7 @@ namespace Zlist
                 if (k != null)
                 {
                     k.SetValue(Key, value);
+                    k.Close();
                 }
                 // True is returned even if the write handle could not be opened.
                 return true;
@@ -126,6 +131,7 @@ namespace Zlist
                 {                    
                     return false;
                 }
+                k.Close();
                 return true;
             }
             catch
@@ -147,6 +153,7 @@ namespace Zlist
                         // A missing value yields "1" rather than null; null comes back only when
                         // the branch is absent or the read throws.
                         object o = k.GetValue(Key, "1");
+                        k.Close();
                         return o.ToString();
                     }
                 }

@@ -25,6 +25,8 @@ namespace TinyNotePad
             // Font and colour are set before Rtf is read, so the stored empty note carries blue
             // 11pt Arial formatting rather than plain text.
             note = t.Rtf;
+            t.Font.Dispose();
+            t.Dispose();
         }
 
         /// <summary>

@@ -209,7 +209,7 @@ namespace DesktopClean
 				_keeps = new List<string>();
 				_lastMoves = new List<string>();
 				_fixes = new List<string>();
-				desktopPath.Text = Environment.GetFolderPath(Environment.SpecialFolder.Desktop).ToString();
+				desktopPath.Text = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
 				destinationPath.Text = "C:\\Program Files\\zFolder\\Created Folders\\zFolder";
 				checkBoxSetting.Checked = false;
 				buttonRestoreLastMove.Enabled = false;
@@ -537,20 +537,17 @@ namespace DesktopClean
 			string text = "<root><desktopPath>" + SecurityElement.Escape(desktopPath.Text) + "</desktopPath><destinationPath>" + SecurityElement.Escape(destinationPath.Text) + "</destinationPath><keep>";
 			for (int i = 0; i < _keeps.Count; i++)
 			{
-				string text2 = text;
-				text = text2 + "<keep" + Convert.ToString(i + 1) + ">" + SecurityElement.Escape(_keeps[i]) + "</keep" + Convert.ToString(i + 1) + ">";
+				text += "<keep" + Convert.ToString(i + 1) + ">" + SecurityElement.Escape(_keeps[i]) + "</keep" + Convert.ToString(i + 1) + ">";
 			}
 			text += "</keep><fix>";
 			for (int j = 0; j < _fixes.Count; j++)
 			{
-				string text2 = text;
-				text = text2 + "<fix" + Convert.ToString(j + 1) + ">" + SecurityElement.Escape(_fixes[j]) + "</fix" + Convert.ToString(j + 1) + ">";
+				text += "<fix" + Convert.ToString(j + 1) + ">" + SecurityElement.Escape(_fixes[j]) + "</fix" + Convert.ToString(j + 1) + ">";
 			}
 			text += "</fix><lastMove>";
 			for (int k = 0; k < _lastMoves.Count; k++)
 			{
-				string text2 = text;
-				text = text2 + "<move" + Convert.ToString(k + 1) + ">" + SecurityElement.Escape(_lastMoves[k]) + "</move" + Convert.ToString(k + 1) + ">";
+				text += "<move" + Convert.ToString(k + 1) + ">" + SecurityElement.Escape(_lastMoves[k]) + "</move" + Convert.ToString(k + 1) + ">";
 			}
 			text += "</lastMove></root>";
 			_config.LoadXml(text);
@@ -572,8 +569,7 @@ namespace DesktopClean
 			string[] fileSystemEntries = Directory.GetFileSystemEntries(Src);
 			try
 			{
-				string[] array = fileSystemEntries;
-				foreach (string text in array)
+				foreach (string text in fileSystemEntries)
 				{
 					if (Directory.Exists(text))
 					{
@@ -641,10 +637,9 @@ namespace DesktopClean
 				// Walks the list from the last item back to the first. Application.DoEvents can
 				// run other handlers in between; UpdateList leaves the list alone until the loop
 				// ends.
-				int num4 = listViewFiles.Items.Count;
-				while (num4-- > 0)
+				int index = listViewFiles.Items.Count;
+				while (index-- > 0)
 				{
-					int index = num4;
 					Application.DoEvents();
 					if (listViewFiles.Items[index] == null)
 					{
@@ -940,7 +935,6 @@ namespace DesktopClean
 		{
 			CopyDataStruct copyDataStruct = default(CopyDataStruct);
 			byte[] bytes = Encoding.Default.GetBytes(args);
-			int num = bytes.Length;
 			// dwData carries this process's main window handle so the receiver can reply. The
 			// receiving WndProc treats a zero handle as "no sweep".
 			copyDataStruct.dwData = Process.GetCurrentProcess().MainWindowHandle;
@@ -948,7 +942,7 @@ namespace DesktopClean
 			// cbData counts the terminating null byte as well. The string is marshalled as LPStr
 			// in the ANSI code page, so the byte count comes from Encoding.Default and not from
 			// the character count.
-			copyDataStruct.cbData = num + 1;
+			copyDataStruct.cbData = bytes.Length + 1;
 			SetForegroundWindow((int)targetHWnd);
 			SendMessage2((int)targetHWnd, WM_COPYDATA, 0, ref copyDataStruct);
 			return true;

@@ -141,46 +141,46 @@ namespace DesktopClean
 				// Reads keep1, keep2, ... until a numbered node is missing; the null dereference
 				// throws and ends the loop. Numbering must stay contiguous from 1, since a gap
 				// cuts off everything after it.
-				int num = 1;
-				while (num > 0)
+				int keepNumber = 1;
+				while (keepNumber > 0)
 				{
 					try
 					{
-						_keeps.Add(xmlNode.SelectSingleNode("keep" + Convert.ToString(num)).InnerText);
+						_keeps.Add(xmlNode.SelectSingleNode("keep" + Convert.ToString(keepNumber)).InnerText);
 					}
 					catch (Exception)
 					{
 						break;
 					}
-					num++;
+					keepNumber++;
 				}
 				xmlNode = _config.SelectSingleNode("root").SelectSingleNode("fix");
-				int num2 = 1;
-				while (num2 > 0)
+				int fixNumber = 1;
+				while (fixNumber > 0)
 				{
 					try
 					{
-						_fixes.Add(xmlNode.SelectSingleNode("fix" + Convert.ToString(num2)).InnerText);
+						_fixes.Add(xmlNode.SelectSingleNode("fix" + Convert.ToString(fixNumber)).InnerText);
 					}
 					catch (Exception)
 					{
 						break;
 					}
-					num2++;
+					fixNumber++;
 				}
 				xmlNode = _config.SelectSingleNode("root").SelectSingleNode("lastMove");
-				int num3 = 1;
-				while (num3 > 0)
+				int moveNumber = 1;
+				while (moveNumber > 0)
 				{
 					try
 					{
-						_lastMoves.Add(xmlNode.SelectSingleNode("move" + Convert.ToString(num3)).InnerText);
+						_lastMoves.Add(xmlNode.SelectSingleNode("move" + Convert.ToString(moveNumber)).InnerText);
 					}
 					catch (Exception)
 					{
 						break;
 					}
-					num3++;
+					moveNumber++;
 				}
 				// In silent mode the exit is requested after the config has loaded, but the
 				// constructor still finishes.
@@ -447,10 +447,10 @@ namespace DesktopClean
 		public void ListViewSysImages(ListView AListView)
 		{
 			SHFILEINFO psfi = default(SHFILEINFO);
-			IntPtr intPtr = SHGetFileInfo("", 0u, ref psfi, Marshal.SizeOf(psfi), SHGFI_SHELLICONSIZE | SHGFI_SYSICONINDEX | SHGFI_LARGEICON);
-			SendMessage(AListView.Handle, LVM_SETIMAGELIST, (IntPtr)LVSIL_NORMAL, intPtr);
-			intPtr = SHGetFileInfo("", 0u, ref psfi, Marshal.SizeOf(psfi), SHGFI_SHELLICONSIZE | SHGFI_SYSICONINDEX | SHGFI_SMALLICON);
-			SendMessage(AListView.Handle, LVM_SETIMAGELIST, (IntPtr)LVSIL_SMALL, intPtr);
+			IntPtr imageList = SHGetFileInfo("", 0u, ref psfi, Marshal.SizeOf(psfi), SHGFI_SHELLICONSIZE | SHGFI_SYSICONINDEX | SHGFI_LARGEICON);
+			SendMessage(AListView.Handle, LVM_SETIMAGELIST, (IntPtr)LVSIL_NORMAL, imageList);
+			imageList = SHGetFileInfo("", 0u, ref psfi, Marshal.SizeOf(psfi), SHGFI_SHELLICONSIZE | SHGFI_SYSICONINDEX | SHGFI_SMALLICON);
+			SendMessage(AListView.Handle, LVM_SETIMAGELIST, (IntPtr)LVSIL_SMALL, imageList);
 		}
 
 		public int FileIconIndex(string AFileName)
@@ -471,9 +471,9 @@ namespace DesktopClean
 			listViewFiles.Items.Clear();
 			listViewFiles.CheckBoxes = !checkBoxHide.Checked;
 			ListViewSysImages(listViewFiles);
-			// num indexes the items actually added, since hidden pinned entries are skipped and i
-			// and num can differ.
-			int num = 0;
+			// itemIndex indexes the items actually added, since hidden pinned entries are skipped and i
+			// and itemIndex can differ.
+			int itemIndex = 0;
 			for (int i = 0; i < fileSystemInfos.Length; i++)
 			{
 				if (checkBoxHide.Checked && _fixes.Contains(fileSystemInfos[i].FullName))
@@ -486,13 +486,13 @@ namespace DesktopClean
 				// default.
 				if (_keeps.Count + _fixes.Count > 0 && !_keeps.Contains(fileSystemInfos[i].FullName) && !_fixes.Contains(fileSystemInfos[i].FullName))
 				{
-					listViewFiles.Items[num].Selected = true;
+					listViewFiles.Items[itemIndex].Selected = true;
 				}
 				if (!checkBoxHide.Checked && _fixes.Contains(fileSystemInfos[i].FullName))
 				{
-					listViewFiles.Items[num].Checked = true;
+					listViewFiles.Items[itemIndex].Checked = true;
 				}
-				num++;
+				itemIndex++;
 			}
 			listViewFiles.Focus();
 		}
@@ -628,9 +628,9 @@ namespace DesktopClean
 			// moves nothing also removes the earlier undo.
 			_lastMoves.Clear();
 			buttonRestoreLastMove.Enabled = false;
-			int num = 0;
-			int num2 = 0;
-			int num3 = 0;
+			int moved = 0;
+			int hidden = 0;
+			int unhidden = 0;
 			_sweeping = true;
 			try
 			{
@@ -661,7 +661,7 @@ namespace DesktopClean
 						if (!checkBoxHide.Checked && _fixes.Contains(desktopPath.Text + Path.DirectorySeparatorChar + listViewFiles.Items[index].Text))
 						{
 							_fixes.Remove(desktopPath.Text + Path.DirectorySeparatorChar + listViewFiles.Items[index].Text);
-							num3++;
+							unhidden++;
 						}
 						try
 						{
@@ -672,7 +672,7 @@ namespace DesktopClean
 								// changing clears this list.
 								_lastMoves.Add(listViewFiles.Items[index].Text);
 								buttonRestoreLastMove.Enabled = true;
-								num++;
+								moved++;
 							}
 						}
 						catch (Exception ex)
@@ -697,12 +697,12 @@ namespace DesktopClean
 						if (listViewFiles.Items[index].Checked && !_fixes.Contains(desktopPath.Text + Path.DirectorySeparatorChar + listViewFiles.Items[index].Text))
 						{
 							_fixes.Add(desktopPath.Text + Path.DirectorySeparatorChar + listViewFiles.Items[index].Text);
-							num2++;
+							hidden++;
 						}
 						if (!listViewFiles.Items[index].Checked && _fixes.Contains(desktopPath.Text + Path.DirectorySeparatorChar + listViewFiles.Items[index].Text))
 						{
 							_fixes.Remove(desktopPath.Text + Path.DirectorySeparatorChar + listViewFiles.Items[index].Text);
-							num3++;
+							unhidden++;
 						}
 					}
 				}
@@ -714,20 +714,20 @@ namespace DesktopClean
 			_sweeping = false;
 			saveConfig();
 			UpdateList();
-			if (num + num3 + num2 > 0)
+			if (moved + unhidden + hidden > 0)
 			{
 				string text = "";
-				if (num > 0)
+				if (moved > 0)
 				{
-					text = text + num + " items were moved!\n";
+					text = text + moved + " items were moved!\n";
 				}
-				if (num3 > 0)
+				if (unhidden > 0)
 				{
-					text = text + num3 + " hidden items were unhidden!\n";
+					text = text + unhidden + " hidden items were unhidden!\n";
 				}
-				if (num2 > 0)
+				if (hidden > 0)
 				{
-					text = text + num2 + " unhidden items were hidden!\n";
+					text = text + hidden + " unhidden items were hidden!\n";
 				}
 				MessageBox.Show(text, "OK", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
 			}
@@ -737,14 +737,14 @@ namespace DesktopClean
 		private void buttonRestoreLastMove_Click(object sender, EventArgs e)
 		{
 			buttonRestoreLastMove.Enabled = false;
-			int num = 0;
+			int restored = 0;
 			for (int i = 0; i < _lastMoves.Count; i++)
 			{
 				// Adds up the return values, so items that are already gone from the destination
 				// are not counted as restored. An item that cannot move back stays where it is.
 				try
 				{
-					num += MoveFileOrDirectory(destinationPath.Text + "\\" + _lastMoves[i], desktopPath.Text + "\\" + _lastMoves[i]);
+					restored += MoveFileOrDirectory(destinationPath.Text + "\\" + _lastMoves[i], desktopPath.Text + "\\" + _lastMoves[i]);
 				}
 				catch (Exception ex)
 				{
@@ -754,7 +754,7 @@ namespace DesktopClean
 			_lastMoves.Clear();
 			saveConfig();
 			UpdateList();
-			MessageBox.Show(num + " items were moved back to Desktop!", "OK", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+			MessageBox.Show(restored + " items were moved back to Desktop!", "OK", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
 			listViewFiles.Focus();
 		}
 
@@ -819,8 +819,8 @@ namespace DesktopClean
 		private void checkBoxHide_CheckedChanged(object sender, EventArgs e)
 		{
 			buttonMove.Enabled = false;
-			int num = 0;
-			int num2 = 0;
+			int hidden = 0;
+			int unhidden = 0;
 			try
 			{
 				for (int i = 0; i < listViewFiles.Items.Count; i++)
@@ -838,13 +838,13 @@ namespace DesktopClean
 						{
 							_keeps.Remove(desktopPath.Text + Path.DirectorySeparatorChar + listViewFiles.Items[i].Text);
 						}
-						num++;
+						hidden++;
 					}
 					if (!listViewFiles.Items[i].Checked && _fixes.Contains(desktopPath.Text + Path.DirectorySeparatorChar + listViewFiles.Items[i].Text))
 					{
 						_fixes.Remove(desktopPath.Text + Path.DirectorySeparatorChar + listViewFiles.Items[i].Text);
 						_keeps.Add(desktopPath.Text + Path.DirectorySeparatorChar + listViewFiles.Items[i].Text);
-						num2++;
+						unhidden++;
 					}
 				}
 			}
@@ -854,16 +854,16 @@ namespace DesktopClean
 			}
 			saveConfig();
 			UpdateList();
-			if (num2 + num > 0)
+			if (unhidden + hidden > 0)
 			{
 				string text = "";
-				if (num2 > 0)
+				if (unhidden > 0)
 				{
-					text = text + num2 + " hidden items were unhidden!\n";
+					text = text + unhidden + " hidden items were unhidden!\n";
 				}
-				if (num > 0)
+				if (hidden > 0)
 				{
-					text = text + num + " unhidden items were hidden!\n";
+					text = text + hidden + " unhidden items were hidden!\n";
 				}
 				MessageBox.Show(text, "OK", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
 			}

@@ -7,7 +7,7 @@ namespace ExMenuItem
   {
     protected override string FolderName()
     {
-      return app_data.c.Name.Replace("[]", "");
+      return app_data.file.Name.Replace("[]", "");
     }
   }
 }

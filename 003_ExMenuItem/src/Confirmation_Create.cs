@@ -25,7 +25,7 @@ namespace ExMenuItem
     /// </summary>
     protected virtual string FolderName()
     {
-      return app_data.c.Name;
+      return app_data.file.Name;
     }
 
     private void btnYes_Click(object sender, EventArgs e)

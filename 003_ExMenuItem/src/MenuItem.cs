@@ -134,13 +134,13 @@ namespace ExMenuItem
                    // Clears attributes such as read-only or hidden on the clicked file before it
                    // is wrapped in FileInfo.
                    File.SetAttributes(app_data.filename, FileAttributes.Normal);
-                   app_data.c = new FileInfo(app_data.filename);
+                   app_data.file = new FileInfo(app_data.filename);
                    app_data.path = new FileInfo(Application.ExecutablePath);
 
 
                    // A shortcut named sweep.lnk, in any letter case, launches DesktopClean.exe
                    // from the program's own folder instead of a folder.
-                   if (app_data.c.Name.ToLower() == "sweep.lnk")
+                   if (app_data.file.Name.ToLower() == "sweep.lnk")
                    {
                        System.Diagnostics.Process.Start(Path.GetDirectoryName(Application.ExecutablePath) + "\\DesktopClean.exe");
                        return;
@@ -152,14 +152,14 @@ namespace ExMenuItem
                    // raises a different confirmation dialog in each case.
                    if (!app_data.filename.Contains("[]"))
                    {
-                       if (!Directory.Exists(app_data.path.DirectoryName + "\\Created Folders\\" + app_data.c.Name))
+                       if (!Directory.Exists(app_data.path.DirectoryName + "\\Created Folders\\" + app_data.file.Name))
                        {
-                           Confirmation_Create test = new Confirmation_Create();
-                           test.ShowDialog();
+                           Confirmation_Create confirmation = new Confirmation_Create();
+                           confirmation.ShowDialog();
                        }
                        else
                        {
-                           System.Diagnostics.Process.Start(app_data.path.DirectoryName + "\\Created Folders\\" + app_data.c.Name);
+                           System.Diagnostics.Process.Start(app_data.path.DirectoryName + "\\Created Folders\\" + app_data.file.Name);
                        }
                        return;
 
@@ -167,14 +167,14 @@ namespace ExMenuItem
                    else
                    {
 
-                       if (Directory.Exists(app_data.path.DirectoryName + "\\Created Folders\\" + app_data.c.Name.Replace("[]", "")))
+                       if (Directory.Exists(app_data.path.DirectoryName + "\\Created Folders\\" + app_data.file.Name.Replace("[]", "")))
                        {
-                           System.Diagnostics.Process.Start(app_data.path.DirectoryName + "\\Created Folders\\" + app_data.c.Name.Replace("[]", ""));
+                           System.Diagnostics.Process.Start(app_data.path.DirectoryName + "\\Created Folders\\" + app_data.file.Name.Replace("[]", ""));
                        }
                        else
                        {
-                           Confirmation2 test = new Confirmation2();
-                           test.ShowDialog();
+                           Confirmation2 confirmation = new Confirmation2();
+                           confirmation.ShowDialog();
                        }
 
 
@@ -202,10 +202,10 @@ namespace ExMenuItem
                    GetLongPathName(filename, builder, length);
                    app_data.filename = builder.Length > 0 ? builder.ToString() : filename;
                    File.SetAttributes(app_data.filename, FileAttributes.Normal);
-                   app_data.c = new FileInfo(app_data.filename);
+                   app_data.file = new FileInfo(app_data.filename);
                    app_data.path = new FileInfo(Application.ExecutablePath);
 
-                   if (app_data.c.Name.ToLower() == "sweep.lnk")
+                   if (app_data.file.Name.ToLower() == "sweep.lnk")
                    {
                        System.Diagnostics.Process.Start(Path.GetDirectoryName(Application.ExecutablePath) + "\\DesktopClean.exe");
 
@@ -214,14 +214,14 @@ namespace ExMenuItem
 
                    if (!app_data.filename.Contains("[]"))
                    {
-                       if (!Directory.Exists(app_data.path.DirectoryName + "\\Created Folders\\" + app_data.c.Name))
+                       if (!Directory.Exists(app_data.path.DirectoryName + "\\Created Folders\\" + app_data.file.Name))
                        {
-                           Confirmation_Create test = new Confirmation_Create();
-                           test.ShowDialog();
+                           Confirmation_Create confirmation = new Confirmation_Create();
+                           confirmation.ShowDialog();
                        }
                        else
                        {
-                           System.Diagnostics.Process.Start(app_data.path.DirectoryName + "\\Created Folders\\" + app_data.c.Name);
+                           System.Diagnostics.Process.Start(app_data.path.DirectoryName + "\\Created Folders\\" + app_data.file.Name);
                        }
                        
 
@@ -229,14 +229,14 @@ namespace ExMenuItem
                   else
                   {
 
-                       if (Directory.Exists(app_data.path.DirectoryName + "\\Created Folders\\" + app_data.c.Name.Replace("[]", "")))
+                       if (Directory.Exists(app_data.path.DirectoryName + "\\Created Folders\\" + app_data.file.Name.Replace("[]", "")))
                        {
-                           System.Diagnostics.Process.Start(app_data.path.DirectoryName + "\\Created Folders\\" + app_data.c.Name.Replace("[]", ""));
+                           System.Diagnostics.Process.Start(app_data.path.DirectoryName + "\\Created Folders\\" + app_data.file.Name.Replace("[]", ""));
                        }
                        else
                        {
-                           Confirmation2 test = new Confirmation2();
-                           test.ShowDialog();
+                           Confirmation2 confirmation = new Confirmation2();
+                           confirmation.ShowDialog();
                        }
 
 
@@ -415,7 +415,7 @@ namespace ExMenuItem
 
     private void formMenuItem_OnLoad(object sender, System.EventArgs e)
     {
-		int c = 0;
+		int count = 0;
 		Process[] processlist = Process.GetProcesses();
 
 		// The count includes this process, so a value above 1 means another instance is running.
@@ -424,11 +424,11 @@ namespace ExMenuItem
 		{
 			if(process.ProcessName.Replace(".","").Contains("zFolder"))
 			{
-				c++;
+				count++;
 			}
 		}
 
-		if(c>1)
+		if(count>1)
 		{
 			MessageBox.Show("zFolder is Already Running");
 			Application.Exit ();
@@ -720,7 +720,7 @@ namespace ExMenuItem
                 RegistryKey rk = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true);
                 // A value under HKCU Run starts the program at logon with no arguments, which
                 // means tray mode.
-                rk.SetValue("ZFolder", Application.ExecutablePath.ToString());
+                rk.SetValue("ZFolder", Application.ExecutablePath);
                 rk.Close();
                 loadAtStarupToolStripMenuItem.Checked = true;
             }

@@ -5,7 +5,7 @@ namespace ExMenuItem
 {
   internal  class app_data
     {
-        public static  FileInfo c;
+        public static  FileInfo file;
         public static FileInfo path;
         public static string filename = "";
     }
